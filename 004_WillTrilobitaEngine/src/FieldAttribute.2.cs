@@ -5,20 +5,11 @@ namespace Will.Trilobita.Engine
 	/// <summary>
 	/// 字段属性，是字段对应数据表的描述属性
 	/// </summary>
-	[AttributeUsage(AttributeTargets.Field,Inherited=false)]
-	public class FieldAttribute:Attribute
+	public partial class FieldAttribute
 	{
-		private  string _FieldName = string.Empty;
-
-		private bool _IsPK = false;
-
 		private bool _CanNull = true;
 
-		private bool _IsAuto = false;
-
 		private int _Limit = 0;
-
-		private string _FieldType = "C";
 
 		/// <summary>
 		/// 构造函数
@@ -58,39 +49,6 @@ namespace Will.Trilobita.Engine
 		}
 
 		/// <summary>
-		/// 获取设置的字段名
-		/// </summary>
-		public string FieldName
-		{
-			get
-			{
-				return _FieldName;
-			}
-		}
-
-		/// <summary>
-		/// 获取是否这个字段为主键
-		/// </summary>
-		public bool IsPK
-		{
-			get
-			{
-				return _IsPK;
-			}
-		}
-
-		/// <summary>
-		/// 获取是否自增长
-		/// </summary>
-		public bool IsAuto
-		{
-			get
-			{
-				return _IsAuto;
-			}
-		}
-
-		/// <summary>
 		/// 获取是否可以为空
 		/// </summary>
 		public bool CanNull
@@ -112,16 +70,5 @@ namespace Will.Trilobita.Engine
 			}
 		}
 
-
-		/// <summary>
-		/// 获取字段类型
-		/// </summary>
-		public string FieldType
-		{
-			get
-			{
-				return _FieldType;
-			}
-		}
 	}
 }

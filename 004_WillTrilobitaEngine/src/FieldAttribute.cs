@@ -6,7 +6,7 @@ namespace Will.Trilobita.Engine
     /// 描述字段属性
     /// </summary>
     [AttributeUsage(AttributeTargets.Field,Inherited=false)]
-    public class FieldAttribute:Attribute
+    public partial class FieldAttribute:Attribute
     {
         private string _FieldName=string.Empty;
         private string _FieldType=string.Empty;

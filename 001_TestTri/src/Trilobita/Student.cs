@@ -105,7 +105,7 @@ namespace TestTri.Trilobita
         {
             // Assigns the backing fields directly, so SetFlag is never called and the row stays
             // loaded.
-            this.Status = WillStatus.loaded;
+            this.Status = WillStatus.None;
             this._ID = AID;
             this._Name = AName;
             this._Detail = ADetail;
