@@ -16,6 +16,7 @@ namespace TestTri
             Application.EnableVisualStyles ();
             // Must run before the first window is created, or Windows Forms throws.
             Application.SetCompatibleTextRenderingDefault (false);
+            Configuration.SetDbConnString (System.Configuration.ConfigurationManager.AppSettings["DbConnString"]);
             Application.Run (new Form1 ());
         }
     }

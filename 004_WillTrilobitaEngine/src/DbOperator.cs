@@ -244,7 +244,7 @@ namespace Will.Trilobita.Engine
                 foreach (TrilobitaRow Obj in aRs)
                     Rs.Add(Obj);
 
-                FieldInfo[] FInfoArray = ARow.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
+                FieldInfo[] FInfoArray = ARow.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 foreach (FieldInfo FInfo in FInfoArray)
                 {
                     System.Collections.ArrayList AList = new System.Collections.ArrayList();
@@ -275,7 +275,7 @@ namespace Will.Trilobita.Engine
             string ASQL = "select * from " + TabAttrArray[0].TableName + " where 1=1";
 
             // select * from table where 1=1
-            FieldInfo[] FInfoArray1 = ARow.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
+            FieldInfo[] FInfoArray1 = ARow.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             foreach (FieldInfo FInfo in FInfoArray1)
             {
                 FieldAttribute[] FAttrArray = (FieldAttribute[])(FInfo.GetCustomAttributes(Type.GetType("Will.Trilobita.Engine.FieldAttribute"), false));
@@ -318,7 +318,7 @@ namespace Will.Trilobita.Engine
                 foreach (TrilobitaRow Obj in aRs)
                     Rs.Add(Obj);
 
-                FieldInfo[] FInfoArray = ARow.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
+                FieldInfo[] FInfoArray = ARow.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 foreach (FieldInfo FInfo in FInfoArray)
                 {
                     System.Collections.ArrayList AList = new System.Collections.ArrayList();
@@ -358,7 +358,7 @@ namespace Will.Trilobita.Engine
             string ASQL="select * from " + TabAttrArray[0].TableName + " where 1=1";
 
             // select * from table where 1=1
-            FieldInfo[] FInfoArray1 = ARow.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
+            FieldInfo[] FInfoArray1 = ARow.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             foreach (FieldInfo FInfo in FInfoArray1)
             {
                 FieldAttribute[] FAttrArray = (FieldAttribute[])(FInfo.GetCustomAttributes(Type.GetType("Will.Trilobita.Engine.FieldAttribute"), false));

@@ -150,6 +150,7 @@ namespace Will.Trilobita.Engine
 				while (reader.Read())
 				{
 					System.Object row = ATableType.Assembly.CreateInstance(ATableType.ToString());
+					((TrilobitaRow)row).Status = WillStatus.None;
 
 					for (int i = 0; i < reader.FieldCount; i++)
 					{
@@ -157,7 +158,7 @@ namespace Will.Trilobita.Engine
 						{
 							try
 							{
-								ATableType.GetField(reader.GetName(i)
+								ATableType.GetField("_" + reader.GetName(i)
 									, (BindingFlags.SetField | BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.GetProperty | BindingFlags.SetProperty))
 									.SetValue(row, reader[i]);
 							}
@@ -192,7 +193,7 @@ namespace Will.Trilobita.Engine
 
 				string strKeys = string.Empty;
 
-				FieldInfo[] fis = row.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance);
+				FieldInfo[] fis = row.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance);
 
 
 				foreach (FieldInfo fi in fis)

@@ -296,11 +296,9 @@ namespace Will.Trilobita.Engine
             TrilobitaRow[] Rows = DbOperator.GetTrilobitaRows(ARow as TrilobitaRow);
             if (Rows == null)
                 return null;
-            Type[] ATypes = new Type[] { ARow.GetType() };
-            ConstructorInfo CI = typeof(T).GetConstructor(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, null, ATypes, null);
             T[] Objs = new T[Rows.Length];
             for (int Index = 0; Index < Objs.Length; Index ++)
-                Objs[Index] = (T)CI.Invoke(new object[] { Rows[Index] });
+                Objs[Index] = (T)Rows[Index];
             return Objs;
         }
     }
