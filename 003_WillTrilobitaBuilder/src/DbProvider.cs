@@ -844,12 +844,10 @@ namespace Will.Trilobita.Builder
 								ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].ExtendedProperties.Add("SavedName",read["COLUMN_NAME"].ToString()); 
 								ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].ExtendedProperties.Add("SavedType",DataType); 
 								ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].ExtendedProperties.Add("SavedLen",read["LENGTH"].ToString().Trim());
-								// The saved nullability and auto-increment are taken from the
-								// DataTable before they are overwritten from sp_columns just
-								// below. So SavedIsNull and SaveAuto keep the values Fill
-								// produced.
-								ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].ExtendedProperties.Add("SavedIsNull",ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].AllowDBNull);
-								ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].ExtendedProperties.Add("SaveAuto",ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].AutoIncrement); 
+								// The saved nullability and auto-increment are the database's,
+								// from sp_columns, as set on the column just below.
+								ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].ExtendedProperties.Add("SavedIsNull",read["IS_NULLABLE"].ToString().Trim().ToUpper()=="YES");
+								ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].ExtendedProperties.Add("SaveAuto",read["TYPE_NAME"].ToString().Trim().IndexOf("identity")>=0); 
 								ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].ExtendedProperties.Add("DataLength",read["LENGTH"].ToString().Trim()); 
 								ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].ExtendedProperties.Add("TypeName",DataType); 
 								ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].AllowDBNull=(read["IS_NULLABLE"].ToString().Trim().ToUpper()=="YES")?true:false;

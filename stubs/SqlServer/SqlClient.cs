@@ -129,7 +129,16 @@ namespace System.Data.SqlClient
             Dictionary<string, object> Values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             foreach (SqlParameter Parameter in _Parameters)
                 Values[Parameter.ParameterName] = Parameter.Value ?? DBNull.Value;
-            MySqlCommand Comm = new MySqlCommand(TSql.Translate(CommandText, Values), Connection.Inner, Transaction == null ? null : Transaction.Inner);
+            MySqlTransaction Tran = Transaction == null ? null : Transaction.Inner;
+            MySqlCommand Comm = new MySqlCommand(TSql.Translate(CommandText, Values, delegate (string AQuery, string ATable, string AName)
+            {
+                using (MySqlCommand Lookup = new MySqlCommand(AQuery, Connection.Inner, Tran))
+                {
+                    Lookup.Parameters.AddWithValue("@Table", ATable);
+                    Lookup.Parameters.AddWithValue("@Name", AName);
+                    return Lookup.ExecuteScalar();
+                }
+            }), Connection.Inner, Tran);
             foreach (KeyValuePair<string, object> Value in Values)
                 Comm.Parameters.AddWithValue(Value.Key, Value.Value);
             return Comm;
