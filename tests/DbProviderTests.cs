@@ -21,6 +21,13 @@ namespace Trilobita.Tests
 
         public DbProviderTests()
         {
+            Connect();
+            Provider.GetDbStruct();
+        }
+
+        /// <summary>Creates the tests' database once, from SampleDb.sql, and connects DbProvider to it.</summary>
+        internal static void Connect()
+        {
             if (!Created)
             {
                 using (MySqlConnection Conn = new MySqlConnection(Server))
@@ -33,8 +40,7 @@ namespace Trilobita.Tests
                 Assert.Equal(0, SqlCmd.ExitCode);
                 Created = true;
             }
-            Provider.ConnString = ConnString;
-            Provider.GetDbStruct();
+            DbProvider.Instance.ConnString = ConnString;
         }
 
         internal static string RepoPath(string AName)
@@ -46,7 +52,7 @@ namespace Trilobita.Tests
         }
 
         /// <summary>A column as the field list's New makes it, marked for adding.</summary>
-        private static DataColumn NewColumn(DataTable ATable, string AName, string AType, string ALength, bool ANull, bool AAuto)
+        internal static DataColumn NewColumn(DataTable ATable, string AName, string AType, string ALength, bool ANull, bool AAuto)
         {
             DataColumn Col = new DataColumn(AName);
             foreach (string Key in new string[] { "SavedName", "SavedType", "SavedLen", "SavedIsNull", "SaveAuto" })

@@ -8,7 +8,7 @@ namespace Trilobita
 {
     public partial class Connect : IDTExtensibility2, IDTCommandTarget
     {
-        private const string CmdQualifier= "Will.Trilobita.Addin.";
+        private const string CmdQualifier= "Trilobita.Connect.";
         private EnvDTE._DTE applicationObject;
         private EnvDTE.AddIn addInInstance;
         private string privateVarCase = String.Empty;
