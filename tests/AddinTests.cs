@@ -27,8 +27,10 @@ namespace Trilobita.Tests
         [Fact]
         public void LoadTables_ShowsTheTablesWithTheirAdoConfigFlags()
         {
-            ADOConfig.Instance.SetFieldProperty("InitProject", "Teacher", "1=1");
-            ADOConfig.Instance.SetFieldProperty("InitProject", "Student", "1>2");
+            // Flags are kept under the open project, or "InitProject" before one is open.
+            string Project = VSPlugIn.MyProject == null ? "InitProject" : VSPlugIn.MyProject.FullName;
+            ADOConfig.Instance.SetFieldProperty(Project, "Teacher", "1=1");
+            ADOConfig.Instance.SetFieldProperty(Project, "Student", "1>2");
             try
             {
                 Mapper.LoadTables();
@@ -39,8 +41,8 @@ namespace Trilobita.Tests
             }
             finally
             {
-                ADOConfig.Instance.DeleteFieldProperty("InitProject", "Teacher");
-                ADOConfig.Instance.DeleteFieldProperty("InitProject", "Student");
+                ADOConfig.Instance.DeleteFieldProperty(Project, "Teacher");
+                ADOConfig.Instance.DeleteFieldProperty(Project, "Student");
             }
             Mapper.LoadTables();
             Assert.Equal(1, Tree.Nodes[0].Nodes.Cast<TreeNode>().Single(N => N.Text == "Teacher").ImageIndex);
