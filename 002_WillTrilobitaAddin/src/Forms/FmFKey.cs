@@ -324,6 +324,7 @@ namespace Will.Trilobita.Addin.Forms
 			this.captainButton2.Size = new System.Drawing.Size(75, 20);
 			this.captainButton2.TabIndex = 10;
 			this.captainButton2.Text = "Cancel";
+			this.captainButton2.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 			this.captainButton2.UseVisualStyleBackColor=false;
 			// 
 			// FmFKey
