@@ -44,7 +44,7 @@ namespace System.Data.SqlClient
         internal const string ConstraintQuery = "select count(*) from information_schema.TABLE_CONSTRAINTS where TABLE_SCHEMA = database() and TABLE_NAME = @Table and CONSTRAINT_NAME = @Name";
 
         /// <summary>Asks for @Table's identity (auto-increment) column.</summary>
-        internal const string IdentityQuery = "select COLUMN_NAME from information_schema.COLUMNS where TABLE_SCHEMA = database() and TABLE_NAME = @Table and EXTRA like '%auto_increment%' and @Name is null";
+        internal const string IdentityQuery = "select COLUMN_NAME from information_schema.COLUMNS where TABLE_SCHEMA = database() and TABLE_NAME = @Table and EXTRA like '%auto_increment%'";
 
         private static readonly Regex Comments = new Regex(@"\G(--[^\n]*|/\*.*?\*/)", RegexOptions.Singleline);
 
