@@ -114,20 +114,22 @@ namespace System.Data.SqlClient
         /// <summary>ALTER TABLE's T-SQL forms that MariaDB writes otherwise.</summary>
         private static string AlterTable(string ASql, string ATable, List<string> ARaw, Func<string, string, string, object> ALookup)
         {
-            string Identity = ALookup(IdentityQuery, ATable, null) as string;
             Match M;
 
             // SetPrimaryKey drops "PK_T" by name; MariaDB's primary key has none, and its identity column
             // must stay keyed while the key is replaced.
             M = Regex.Match(ASql, @"\sdrop\s+constraint\s+(" + Name + ")$", Options);
             if (M.Success && Convert.ToInt32(ALookup(ConstraintQuery, ATable, ARaw[Index(M.Groups[1])])) == 0)
+            {
+                string Identity = ALookup(IdentityQuery, ATable, null) as string;
                 return ASql.Substring(0, M.Index) + " drop primary key" + (Identity == null ? "" : ", add index if not exists " + Quote(ATable + "_identity") + " (" + Quote(Identity) + ")");
+            }
 
             // CommitTableChange: "alter column" is MariaDB's "modify column", which keeps no identity by itself.
             M = Regex.Match(ASql, @"\salter\s+column\s*(" + Name + ")", Options);
             if (M.Success)
                 return ASql.Substring(0, M.Index) + " modify column " + M.Groups[1].Value + ASql.Substring(M.Index + M.Length)
-                    + (string.Equals(Identity, ARaw[Index(M.Groups[1])], StringComparison.OrdinalIgnoreCase) ? " AUTO_INCREMENT" : "");
+                    + (string.Equals(ALookup(IdentityQuery, ATable, null) as string, ARaw[Index(M.Groups[1])], StringComparison.OrdinalIgnoreCase) ? " AUTO_INCREMENT" : "");
 
             // An added identity column is keyed, as MariaDB needs.
             M = Regex.Match(ASql, @"\sadd\s+(" + Name + @")\s.*\bidentity\s*\(", Options);
