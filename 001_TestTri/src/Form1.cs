@@ -95,6 +95,7 @@ namespace TestTri
         private void LoadTeachers()
         {
             cboTeacher.Items.Clear();
+            cboTeacher.Items.Add("");
             Teacher[] Teachers = Teacher.GetTeachers("select * from Teacher order by ID");
             if (Teachers != null)
                 cboTeacher.Items.AddRange(Teachers);
