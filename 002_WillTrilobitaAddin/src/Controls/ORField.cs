@@ -370,6 +370,7 @@ namespace Will.Trilobita.Addin.Controls
 			
 			DbProvider.Instance.RestoreTable (Column);
 			OperType =FieldOper.None ;			
+			this.Column .ExtendedProperties ["OperType"] ="";
 			this.Invalidate ();
 		}
 
