@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Configuration;
 using System.Drawing;
+using System.Globalization;
+using System.Threading;
 using System.Windows.Forms;
 using TestTri;
 using TestTri.Trilobita;
@@ -13,6 +15,19 @@ using Xunit;
 
 namespace Trilobita.Tests
 {
+    /// <summary>Student's Name and TeacherID alone: a row type with no key field, its teacher a decimal.</summary>
+    [Table("Student", false)]
+    public class StudentNoKey : TrilobitaRow
+    {
+        [Field("Name", "S", -1, false, false)]
+        private string _Name;
+        [Field("TeacherID", "N", -1, false, false)]
+        private decimal _TeacherID;
+
+        public string Name { get { return _Name; } set { _Name = value; SetFlag(); } }
+        public decimal TeacherID { get { return _TeacherID; } set { _TeacherID = value; SetFlag(); } }
+    }
+
     /// <summary>The engine's jobs through TestTri's rows, on SampleDb as TestTri's own setting names it.</summary>
     public class TestTriTests
     {
@@ -61,6 +76,23 @@ namespace Trilobita.Tests
             Assert.True(Fired);
             Assert.Equal(WillStatus.Newed, Row.Status);
             Assert.Equal(Row.Name, Student.GetStudent(Row.ID).Name);
+
+            // No key field, and a decimal written under a culture whose decimal separator is a comma.
+            CultureInfo Culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                StudentNoKey NoKey = new StudentNoKey();
+                NoKey.Name = "NoKey " + Guid.NewGuid();
+                NoKey.TeacherID = AnyTeacher().ID + 0.0m;
+                NoKey.Save();
+                Assert.Equal("", NoKey.Keys);
+                Assert.Equal((int)NoKey.TeacherID, Student.GetStudents("select * from Student where Name = '" + NoKey.Name + "'")[0].TeacherID);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = Culture;
+            }
         }
 
         [Fact]
@@ -117,6 +149,13 @@ namespace Trilobita.Tests
             Assert.Equal(Row.ID, Found[0].ID);
             Assert.Equal(Row.Keys, Found[0].Keys);
             Assert.Null(Student.GetStudents("select * from Student where ID = -1"));
+            Assert.Equal("", TrilobitaRow.GetRowsFromSQL<StudentNoKey>("select * from Student where ID = " + Row.ID).Single().Keys);
+
+            // The reader keeps its connection: the next caller gets another one.
+            var Reader = DbOperator.GetTrilobitaRows("select * from Student where ID = " + Row.ID);
+            Assert.Single(Student.GetStudents("select * from Student where ID = " + Row.ID));
+            Assert.True(Reader.Read());
+            Reader.Close();
         }
 
         [Fact]
@@ -132,6 +171,39 @@ namespace Trilobita.Tests
             Assert.Equal(2, Found.Length);
             Assert.All(Found, delegate (Student S) { Assert.Equal(Name, S.Name); Assert.Equal(WillStatus.None, S.Status); });
             Assert.Equal(First.Keys, Found[0].Keys);
+            StudentNoKey NoKey = new StudentNoKey();
+            NoKey.Name = Name;
+            Assert.Equal(2, TrilobitaRow.GetTrilobitaRows(NoKey).Length);
+        }
+
+        [Fact]
+        public void Settings_NewConnStringReachesPooledConnections()
+        {
+            string SampleDb = ConfigurationManager.OpenExeConfiguration(typeof(Form1).Assembly.Location).AppSettings.Settings["DbConnString"].Value;
+            Assert.NotNull(Teacher.GetTeachers("select * from Teacher"));
+            DbProviderTests.Connect();
+            Will.Trilobita.Engine.Configuration.SetDbConnString(DbProviderTests.ConnString);
+            Teacher Row = new Teacher();
+            Row.Name = "Settings " + Guid.NewGuid();
+            Row.Save();
+            Assert.Single(Teacher.GetTeachers("select * from Teacher where Name = '" + Row.Name + "'"));
+            Will.Trilobita.Engine.Configuration.SetDbConnString(SampleDb);
+            Assert.Equal(0, CountTeachers(Row.Name));
+        }
+
+        [Fact]
+        public void Pool_GivesEachCallerItsOwnConnection()
+        {
+            // One more than the pool holds, so at least one is new.
+            List<DbConnectPool.Connection> Held = new List<DbConnectPool.Connection>();
+            for (int Count = DbConnectPool.Instance.GetPoolLinks(); Count >= 0; Count--)
+                Held.Add(DbConnectPool.Instance.GetConnection());
+            using (DbConnectPool.Connection Next = DbConnectPool.Instance.GetConnection())
+            {
+                Assert.Equal(Held.Count, Held.Distinct().Count());
+                Assert.DoesNotContain(Next, Held);
+            }
+            Held.ForEach(delegate (DbConnectPool.Connection C) { C.Dispose(); });
         }
 
         [Fact]

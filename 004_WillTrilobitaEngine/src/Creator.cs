@@ -129,7 +129,7 @@ namespace Will.Trilobita.Engine
 				try
 				{
 
-					string sqlSelectID = "SELECT @@IDENTITY";
+					string sqlSelectID = "SELECT SCOPE_IDENTITY()";
 
 					object objSID = MyConn.ExecuteScalar(sqlSelectID);
 
@@ -151,7 +151,7 @@ namespace Will.Trilobita.Engine
 				}
 			}
 
-			ARow.Keys = kvs.Substring(0, kvs.Length - 1);
+			ARow.Keys = kvs.TrimEnd('＃');
 
 			DbOperator.ClearObjPool(attes[0].TableName);
 

@@ -19,7 +19,6 @@ namespace Will.Trilobita.Engine
 		object SyncObject = new object();
 		internal DbConnectPool()
 		{
-			_LinkNum = 10;
 		}
 
 		/// <summary>
@@ -37,12 +36,15 @@ namespace Will.Trilobita.Engine
 		{
 			get
 			{
-				if (_Instance == null) _Instance = new DbConnectPool();
+				lock (typeof(DbConnectPool))
+				{
+					if (_Instance == null) _Instance = new DbConnectPool();
+				}
 				return _Instance;
 			}
 		}
 
-		private static int _LinkNum = 0;
+		private static int _LinkNum = 10;
 
 		/// <summary>
 		/// 获取设置链接池中的链接数
@@ -116,6 +118,7 @@ namespace Will.Trilobita.Engine
 						{
 							Connection NewConn = new Connection();
 							Links.Add(NewConn);
+							NewConn.ReStart();
 							return NewConn;
 						}
 						time--;
@@ -141,6 +144,7 @@ namespace Will.Trilobita.Engine
 			SqlConnection MyConn = new SqlConnection();
 
 			string _Guid = string.Empty;
+			string _ConnectString = string.Empty;
 			System.Timers.Timer Timer = new System.Timers.Timer(1000);
 			internal SqlTransaction MyTrans = null;
 
@@ -151,7 +155,7 @@ namespace Will.Trilobita.Engine
 			{
 
 				_Guid = System.Guid.NewGuid().ToString();
-				MyConn.ConnectionString = DbConnectPool.ConnectString;
+				MyConn.ConnectionString = _ConnectString = DbConnectPool.ConnectString;
 				MyConn.Open();
 
 				Timer.Elapsed += new ElapsedEventHandler(AddLinkTime);
@@ -243,7 +247,8 @@ namespace Will.Trilobita.Engine
 			{
 				if (IsUsed) return;
 
-				if (MyConn.State != ConnectionState.Open)
+				//连接字符串已被更改时，按新的字符串重新连接
+				if (MyConn.State != ConnectionState.Open || _ConnectString != DbConnectPool.ConnectString)
 				{
 					if (MyTrans != null)
 					{
@@ -252,6 +257,7 @@ namespace Will.Trilobita.Engine
 					}
 
 					MyConn.Close();
+					MyConn.ConnectionString = _ConnectString = DbConnectPool.ConnectString;
 					MyConn.Open();
 				}
 				Timer.Start();

@@ -98,7 +98,7 @@ namespace Will.Trilobita.Engine
         /// <summary>
         /// 缓存管理
         /// </summary>
-        internal static Hashtable ObjPools = new Hashtable();
+        internal static Hashtable ObjPools = Hashtable.Synchronized(new Hashtable());
 
         /// <summary>
         /// 清除对象池
@@ -163,7 +163,7 @@ namespace Will.Trilobita.Engine
                 TrilobitaRow[] RArr = GetTrilobitaRows(ATableType, ASQL);
 
                 if (TabAttrArray[0].ObjectPool)
-                    ObjPools.Add(TabAttrArray[0].TableName, RArr);
+                    ObjPools[TabAttrArray[0].TableName] = RArr;
 
                 return RArr;
             }
@@ -187,7 +187,7 @@ namespace Will.Trilobita.Engine
                 T[] RArr = GetTrilobitaRows<T>(ASQL);
 
                 if (TabAttrArray[0].ObjectPool)
-                    ObjPools.Add(TabAttrArray[0].TableName, RArr);
+                    ObjPools[TabAttrArray[0].TableName] = RArr;
 
                 return RArr;
             }
@@ -206,7 +206,8 @@ namespace Will.Trilobita.Engine
         {
             TableAttribute[] TabAttrArray = (TableAttribute[])(ATableType.GetCustomAttributes(Type.GetType("Will.Trilobita.Engine.TableAttribute"), false));
 
-            if (AIsRefresh)
+            //缓存中的记录可能是别的顺序，有排序子句时总是重新读取
+            if (AIsRefresh || AOrder.Trim() != "")
                 if (ObjPools.Contains(TabAttrArray[0].TableName))
                     ObjPools.Remove(TabAttrArray[0].TableName); 
 
@@ -216,7 +217,7 @@ namespace Will.Trilobita.Engine
                 TrilobitaRow[] RArr = GetTrilobitaRows(ATableType, ASQL);
 
                 if (TabAttrArray[0].ObjectPool)
-                    ObjPools.Add(TabAttrArray[0].TableName, RArr);
+                    ObjPools[TabAttrArray[0].TableName] = RArr;
 
                 return RArr;
             }
@@ -388,12 +389,11 @@ namespace Will.Trilobita.Engine
         /// <param name="ASQL">欲执行的SQL语句</param>
         public static SqlDataReader GetTrilobitaRows(string ASQL)
         {
-            using (DbConnectPool.Connection Conn = DbConnectPool.Instance.GetConnection())
-            {
-                Selector Sel = new Selector(Conn);
-                SqlDataReader DR = Sel.GetTrilobitaRows(ASQL);
-                return DR;
-            }
+            //返回的DataReader仍在此连接上读取，所以不在这里释放连接，由连接池的计时回收
+            DbConnectPool.Connection Conn = DbConnectPool.Instance.GetConnection();
+            Selector Sel = new Selector(Conn);
+            SqlDataReader DR = Sel.GetTrilobitaRows(ASQL);
+            return DR;
         }
 
         /// <summary>
@@ -537,7 +537,7 @@ namespace Will.Trilobita.Engine
                 case "System.DateTime":
                     DateTime CurDate = (DateTime)Result;
                     string ACurDate = CurDate.ToShortDateString() + " " + CurDate.ToShortTimeString();
-                    if (ACurDate.Trim() == "0001-1-1 0:00")
+                    if (CurDate == DateTime.MinValue)
                         return "";
                     else
                         return ACurDate;
@@ -546,7 +546,7 @@ namespace Will.Trilobita.Engine
                 case "System.Byte[]":
                     return Result;
             }
-            return System.Convert.ToString(Result);
+            return System.Convert.ToString(Result, CultureInfo.InvariantCulture);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace Will.Trilobita.Engine
 {
@@ -25,11 +26,11 @@ namespace Will.Trilobita.Engine
 
 			if (ASQL.IndexOf("where 1=1") < 0)
 			{
-				ASQL = ASQL.ToLower();
-				int pos = ASQL.IndexOf("where");
-				if (pos > 0)
+				//只在第一个独立的where之后追加，保留原大小写
+				Match pos = Regex.Match(ASQL, @"\bwhere\b", RegexOptions.IgnoreCase);
+				if (pos.Index > 0)
 				{
-					ASQL = ASQL.Replace("where", "where 1=1 and ");
+					ASQL = ASQL.Insert(pos.Index + 5, " 1=1 and ");
 				}
 				else
 				{

@@ -123,7 +123,7 @@ namespace Will.Trilobita.Engine
 					}
 
 
-					row.Keys = strKeys.Substring(0, strKeys.Length - 1);
+					row.Keys = strKeys.TrimEnd('＃');
 
 				}
 
@@ -224,7 +224,7 @@ namespace Will.Trilobita.Engine
 				}
 
 
-				row.Keys = strKeys.Substring(0, strKeys.Length - 1);
+				row.Keys = strKeys.TrimEnd('＃');
 
 			}
 

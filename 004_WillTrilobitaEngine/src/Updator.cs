@@ -88,7 +88,7 @@ namespace Will.Trilobita.Engine
 
 
 			sql = sql.Substring(0, sql.Length - 1) + " where " + kvs;
-			kvss = kvss.Substring(0, kvss.Length - 1);
+			kvss = kvss.TrimEnd('＃');
 
 			SqlCommand com = new SqlCommand(sql, MyConn.Conn, MyConn.MyTrans);
             {
@@ -132,6 +132,7 @@ namespace Will.Trilobita.Engine
                 else
                     throw new Exception("更新失败");
 			}
+			com.Dispose();
 
 
 			return ARow;

@@ -89,6 +89,9 @@ namespace System.Data.SqlClient
             // Deletor sends "delete T where ...": T-SQL's FROM is optional, MariaDB's is not.
             Sql = Regex.Replace(Sql, @"^delete\s+(?!from\b)", "delete from ", Options);
 
+            // Creator reads the new identity with SCOPE_IDENTITY(): MariaDB's LAST_INSERT_ID().
+            Sql = Regex.Replace(Sql, @"^select\s+scope_identity\s*\(\s*\)$", "select last_insert_id()", Options);
+
             M = Regex.Match(Sql, @"^alter\s+table\s+(" + Name + ")", Options);
             if (M.Success)
                 Sql = AlterTable(Sql, Raw[Index(M.Groups[1])], Raw, ALookup);
