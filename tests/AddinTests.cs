@@ -1,8 +1,11 @@
+using System;
 using System.Data;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Will.Trilobita.Addin;
 using Will.Trilobita.Addin.Controls;
+using Will.Trilobita.Addin.Forms;
 using Will.Trilobita.Builder;
 using Xunit;
 
@@ -46,6 +49,75 @@ namespace Trilobita.Tests
             }
             Mapper.LoadTables();
             Assert.Equal(1, Tree.Nodes[0].Nodes.Cast<TreeNode>().Single(N => N.Text == "Teacher").ImageIndex);
+        }
+
+        [Fact]
+        public void ExcludeAndObjectPool_WithNoProjectOpenKeepTheFlagsUnderInitProject()
+        {
+            System.Reflection.FieldInfo Ide = typeof(VSPlugIn).GetField("Application", BindingFlags.NonPublic | BindingFlags.Static);
+            object Saved = Ide.GetValue(null);
+            Ide.SetValue(null, null);
+            try
+            {
+                Mapper.LoadTables();
+                Mapper.SetTable("Teacher");
+                foreach (string Handler in new[] { "mObjPool_Click", "mDisableTable_Click" })
+                {
+                    MethodInfo Click = typeof(ucORMaper).GetMethod(Handler, BindingFlags.NonPublic | BindingFlags.Instance);
+                    Click.Invoke(Mapper, new object[] { null, EventArgs.Empty });
+                    Assert.Equal(Handler == "mObjPool_Click" ? "1=1" : "1>2", ADOConfig.Instance.GetFieldProperty("InitProject", "Teacher"));
+                    Click.Invoke(Mapper, new object[] { null, EventArgs.Empty });
+                    Assert.Equal(1, Tree.SelectedNode.ImageIndex);
+                }
+            }
+            finally
+            {
+                ADOConfig.Instance.DeleteFieldProperty("InitProject", "Teacher");
+                Ide.SetValue(null, Saved);
+            }
+        }
+
+        [Fact]
+        public void ForeignKey_AFailedConfirmKeepsTheDialogOpenWithItsPairs()
+        {
+            DbProvider.Instance.GetDbStruct();
+            DataTable Quiz = DbProvider.Instance.AddTable("Quiz");
+            try
+            {
+                // Teacher.Name is no key, so the foreign key is refused.
+                FmFKey Fm = new FmFKey(Quiz);
+                bool Stayed = false;
+                Timer Closer = new Timer();
+                Closer.Interval = 300;
+                Closer.Tick += delegate
+                {
+                    Form Message = Application.OpenForms.Cast<Form>().FirstOrDefault(F => F != Fm && F.Text == "Trilobita");
+                    if (Message != null)
+                        Message.Close();
+                    else
+                    {
+                        Closer.Stop();
+                        Stayed = Fm.Visible && ((ListBox)Fm.Controls.Find("lstFK", true)[0]).Items.Count == 1;
+                        Fm.Close();
+                    }
+                };
+                Fm.Shown += delegate
+                {
+                    ((ComboBox)Fm.Controls.Find("cmbTables", true)[0]).SelectedItem = DbProvider.Instance.GetTable("Teacher");
+                    ((ComboBox)Fm.Controls.Find("cmbParent", true)[0]).SelectedItem = DbProvider.Instance.GetTable("Teacher").Columns["Name"];
+                    ((ComboBox)Fm.Controls.Find("cmbSon", true)[0]).SelectedIndex = 0;
+                    ((Button)Fm.Controls.Find("btnAdd", true)[0]).PerformClick();
+                    Closer.Start();
+                    ((Button)Fm.Controls.Find("btnConfirm", true)[0]).PerformClick();
+                };
+                Fm.ShowDialog();
+                Closer.Dispose();
+                Assert.True(Stayed);
+            }
+            finally
+            {
+                DbProvider.Instance.DeleteTable("Quiz");
+            }
         }
 
         [Fact]

@@ -118,7 +118,10 @@ namespace Will.Trilobita.Addin
 						// Files not yet in the project are copied in. Existing files are replaced
 						// only when the name starts with "TB" in any case; others are left as they
 						// are.
-						if (items.Item (file.Name)==null)
+						// Item throws for a name the project does not hold.
+						EnvDTE.ProjectItem item = null;
+						try { item = items.Item (file.Name); } catch {}
+						if (item==null)
 						{
 							items.AddFromFileCopy (file.FullName);
 						}

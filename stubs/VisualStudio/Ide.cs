@@ -360,7 +360,7 @@ namespace VisualStudio
             });
         }
 
-        /// <summary>The items of a folder of the project; Item answers null for a missing name.</summary>
+        /// <summary>The items of a folder of the project; Item throws ArgumentException for a missing name, as Visual Studio does.</summary>
         private ProjectItems Items(string AFolder)
         {
             return Fake.Make<ProjectItems>(delegate (string M, object[] A)
@@ -369,7 +369,9 @@ namespace VisualStudio
                 {
                     case "Item":
                         string Path1 = Path.Combine(AFolder, A[0].ToString());
-                        return File.Exists(Path1) || Directory.Exists(Path1) ? Item(Path1) : null;
+                        if (File.Exists(Path1) || Directory.Exists(Path1))
+                            return Item(Path1);
+                        throw new ArgumentException("The parameter is incorrect.");
                     case "AddFolder":
                         Directory.CreateDirectory(Path.Combine(AFolder, (string)A[0]));
                         RefreshTree();

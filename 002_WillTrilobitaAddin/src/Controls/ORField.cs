@@ -284,6 +284,7 @@ namespace Will.Trilobita.Addin.Controls
 				this.Invalidate ();
  
 			}
+			fm.Dispose ();
 		}
 
 		private void mDel_Click(object sender,EventArgs e)
@@ -339,7 +340,7 @@ namespace Will.Trilobita.Addin.Controls
 
 				myField.Column.ExtendedProperties ["OperType"]="1>1";
 				myField.OperType =FieldOper.AddNew ;
-				tooTip.SetToolTip  (this,"The field is in Create status");
+				tooTip.SetToolTip  (myField,"The field is in Create status");
 				myField.Dock =DockStyle.Top ;
 				myField.Visible=true;
 				myField.Invalidate ();
@@ -349,6 +350,7 @@ namespace Will.Trilobita.Addin.Controls
 				col.Dispose ();
 				myField.Dispose();
 			}
+			fm.Dispose ();
 		}
 
 		/// <summary>

@@ -87,6 +87,7 @@ namespace Will.Trilobita.Addin.Controls
 				{
 					components.Dispose();
 				}
+				f.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -324,9 +325,9 @@ namespace Will.Trilobita.Addin.Controls
 					Builder.DbProvider.Instance.UpdateTabelName(TableName,fu.TableName);
 					this.TableName=fu.TableName;
 					this.BindNode.Text=fu.TableName;
-					fu.Dispose();
 					this.Invalidate();
 				}
+				fu.Dispose();
 			}
 			catch(Exception error)
 			{
@@ -359,6 +360,7 @@ namespace Will.Trilobita.Addin.Controls
 				this.BindNode.TreeView.SelectedNode=BindNode.Parent;
 				BindNode.TreeView.SelectedNode=BindNode;
 			}
+			fpk.Dispose();
 		}
 
 		private void mFKey_Click(object sender, System.EventArgs e)
@@ -369,6 +371,7 @@ namespace Will.Trilobita.Addin.Controls
 				this.BindNode.TreeView.SelectedNode=BindNode.Parent;
 				BindNode.TreeView.SelectedNode=BindNode;
 			}
+			fpk.Dispose();
 		}
 	}
 }

@@ -653,7 +653,7 @@ namespace Will.Trilobita.Addin.Controls
 			if(SelTable.DisplayExpression=="1=1")
 			{
 				SelTable.DisplayExpression="";
-				ADOConfig.Instance.DeleteFieldProperty(VSPlugIn.MyProject.FullName,SelTable.TableName);
+				ADOConfig.Instance.DeleteFieldProperty(VSPlugIn.MyProject==null?"InitProject":VSPlugIn.MyProject.FullName,SelTable.TableName);
 				TreeNode nd=tvTables.SelectedNode;
 				tvTables.SelectedNode.SelectedImageIndex=1;
 				nd.ImageIndex=1;
@@ -662,7 +662,7 @@ namespace Will.Trilobita.Addin.Controls
 			else
 			{
 				SelTable.DisplayExpression="1=1";
-				ADOConfig.Instance.SetFieldProperty(VSPlugIn.MyProject.FullName,SelTable.TableName,"1=1");
+				ADOConfig.Instance.SetFieldProperty(VSPlugIn.MyProject==null?"InitProject":VSPlugIn.MyProject.FullName,SelTable.TableName,"1=1");
 				TreeNode nd=tvTables.SelectedNode;
 				tvTables.SelectedNode.SelectedImageIndex=10;
 				nd.ImageIndex=10;
@@ -808,7 +808,7 @@ namespace Will.Trilobita.Addin.Controls
 			if(SelTable.DisplayExpression=="1>2")
 			{
 				SelTable.DisplayExpression="";
-				ADOConfig.Instance.DeleteFieldProperty(VSPlugIn.MyProject.FullName,SelTable.TableName);
+				ADOConfig.Instance.DeleteFieldProperty(VSPlugIn.MyProject==null?"InitProject":VSPlugIn.MyProject.FullName,SelTable.TableName);
 				TreeNode nd=tvTables.SelectedNode;
 				tvTables.SelectedNode.SelectedImageIndex=1;
 				nd.ImageIndex=1;
@@ -817,7 +817,7 @@ namespace Will.Trilobita.Addin.Controls
 			else
 			{
 				SelTable.DisplayExpression="1>2";
-				ADOConfig.Instance.SetFieldProperty(VSPlugIn.MyProject.FullName,SelTable.TableName,"1>2");
+				ADOConfig.Instance.SetFieldProperty(VSPlugIn.MyProject==null?"InitProject":VSPlugIn.MyProject.FullName,SelTable.TableName,"1>2");
 				TreeNode nd=tvTables.SelectedNode;
 				tvTables.SelectedNode.SelectedImageIndex=8;
 				nd.ImageIndex=8;
@@ -832,8 +832,11 @@ namespace Will.Trilobita.Addin.Controls
 			
 			e.Graphics.DrawString("Share Code Zoon - O/R Maper",tm,Brushes.DimGray,170,9);
 			HatchBrush hb = new HatchBrush(HatchStyle.NarrowHorizontal,Color.WhiteSmoke,Color.Gray);
+			tm.Dispose();
 			tm = new Font("Times New Roman",17.0f,FontStyle.Bold);
 			e.Graphics.DrawString("Example Studio",tm,hb,1,0);
+			tm.Dispose();
+			hb.Dispose();
 
 		}
 		private void pnlBot_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
@@ -844,6 +847,7 @@ namespace Will.Trilobita.Addin.Controls
 			Font tm = new Font("Times New Roman",12.0f,FontStyle.Bold);
 			e.Graphics.DrawString("Example Studio   2003-2005",tm,Brushes.LightGray,this.Width-200,12);
 			e.Graphics.DrawString("Example Studio   2003-2005",tm,Brushes.Black,this.Width-199,10);
+			tm.Dispose();
 			
 		}
 

@@ -489,9 +489,9 @@ namespace Will.Trilobita.Addin.Forms
 			}
 			catch(System.Exception error)
 			{
-				// DialogResult is set before the message box, so a failed save does not count as
-				// OK.
-				this.DialogResult=DialogResult.Cancel;
+				// A failed save does not count as OK, and the dialog stays open with the chosen
+				// pairs.
+				this.DialogResult=DialogResult.None;
 				MessageBox.Show(error.Message);
 			}
 		}

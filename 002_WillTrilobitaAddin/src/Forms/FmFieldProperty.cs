@@ -88,9 +88,9 @@ namespace Will.Trilobita.Addin.Forms
                     break;
                 }
             }
-            // This runs after the type selection, so a blank SavedName alone decides here, without
-            // the type's AllowAuto.
-            if(this.Field.Column.ExtendedProperties["SavedName"].ToString().Trim()=="")
+            // This runs after the type selection: a column not yet saved may be auto-increment
+            // when the selected type allows it.
+            if(this.Field.Column.ExtendedProperties["SavedName"].ToString().Trim()=="" && this.cmbFieldType.SelectedItem is Will.Trilobita.Builder.FieldInfo && ((Will.Trilobita.Builder.FieldInfo)this.cmbFieldType.SelectedItem).AllowAuto)
                 this.chkAuto.Enabled=true;
             else
             {
@@ -310,14 +310,14 @@ namespace Will.Trilobita.Addin.Forms
         private void chkAuto_CheckedChanged(object sender, System.EventArgs e)
         {
             // An auto-increment column cannot allow empty values, so chkIsNull is cleared and
-            // locked.
+            // locked; a primary key stays locked.
             if(chkAuto.Checked)
             {
                 this.chkIsNull.Checked=false;
                 this.chkIsNull.Enabled=false;
             }
             else
-                this.chkIsNull.Enabled=true;
+                this.chkIsNull.Enabled=!this.Field.IsPrimary;
         }
         #endregion
     }
