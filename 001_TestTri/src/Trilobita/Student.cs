@@ -51,8 +51,12 @@ namespace TestTri.Trilobita
                 // null instead of an exception.
                 try
                 {
+                    // GDI+ reads an image from its stream for as long as the image lives, so a copy
+                    // that needs no stream is returned before the stream is closed.
                     MemoryStream ms = new MemoryStream(Detail);
-                    Image result = Image.FromStream(ms);
+                    Image loaded = Image.FromStream(ms);
+                    Image result = new Bitmap(loaded);
+                    loaded.Dispose();
                     ms.Close();
                     return result;
                 }
