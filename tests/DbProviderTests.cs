@@ -106,6 +106,15 @@ namespace Trilobita.Tests
             Assert.Equal("Default Field", Reload("Hall").Columns[0].ColumnName);
             Provider.DeleteTable("Hall");
             Assert.Null(Reload("Hall"));
+
+            // A child table goes with its relation to the parent.
+            DataTable Mark = Provider.AddTable("Mark");
+            NewColumn(Mark, "StudentID", "int", "4", false, false);
+            Provider.CommitTableChange(Mark);
+            Provider.SetFKey("Mark", "Student", new[] { Mark.Columns["StudentID"] }, new[] { Provider.GetTable("Student").Columns["ID"] });
+            Provider.DeleteTable("Mark");
+            Assert.Null(Provider.GetTable("Mark"));
+            Assert.Null(Reload("Mark"));
         }
 
         [Fact]
@@ -133,8 +142,12 @@ namespace Trilobita.Tests
             NewColumn(Course, "Title", "varchar", "20", true, false);
             NewColumn(Course, "Code", "char", "5", false, false);
             NewColumn(Course, "ID", "int", "4", false, true);
+            NewColumn(Course, "Photo", "varbinary", "100", true, false);
+            NewColumn(Course, "Fee", "numeric", "9", true, false);
             Provider.CommitTableChange(Course);
+            Assert.Equal(typeof(decimal), Course.Columns["Fee"].DataType);
             Course = Reload("Course");
+            Assert.Equal("100", Course.Columns["Photo"].ExtendedProperties["DataLength"]);
             Assert.Equal("20", Course.Columns["Title"].ExtendedProperties["DataLength"]);
             Assert.True(Course.Columns["Title"].AllowDBNull);
             Assert.False(Course.Columns["Code"].AllowDBNull);
@@ -166,6 +179,13 @@ namespace Trilobita.Tests
             Assert.Equal("Subject", Subject.ColumnName);
             Assert.Equal("nvarchar", Subject.ExtendedProperties["TypeName"]);
             Assert.False(Subject.AllowDBNull);
+
+            // A later column's failure rolls the edit back (on SQL Server), so no Saved value moves.
+            Subject.ColumnName = "Topic";
+            Subject.ExtendedProperties["OperType"] = "1=1";
+            NewColumn(Course, "Bad", "nosuchtype", "", true, false);
+            Assert.ThrowsAny<Exception>(delegate { Provider.CommitTableChange(Course); });
+            Assert.Equal("Subject", Subject.ExtendedProperties["SavedName"]);
             Provider.DeleteTable("Course");
         }
 
@@ -191,6 +211,27 @@ namespace Trilobita.Tests
             Assert.True(Row.ID > 0);
             Array Found = (Array)TeacherType.GetMethod("GetTeachers", new[] { typeof(string) }).Invoke(null, new object[] { "select * from Teacher where ID = " + Row.ID });
             Assert.Equal((string)Row.Name, ((dynamic)Found.GetValue(0)).Name);
+
+            // A table without a primary key, as AddTable makes it.
+            DataTable Note = Provider.AddTable("Note");
+            Note.Columns["Default Field"].ColumnName = "Title";
+            Note.Columns["Title"].ExtendedProperties["OperType"] = "1=1";
+            Provider.CommitTableChange(Note);
+            Provider.GetDbStruct();
+            try
+            {
+                Provider.ExportSingleTable("Note");
+                Result = new CSharpCodeProvider().CompileAssemblyFromFile(Options, Path.Combine(Dir, "Note.cs"));
+                Assert.Empty(Result.Errors.Cast<CompilerError>().Where(E => !E.IsWarning).Select(E => E.ToString()));
+                dynamic NoteRow = Activator.CreateInstance(Result.CompiledAssembly.GetType("Exported.Note"));
+                NoteRow.Title = "Exported";
+                NoteRow.Save();
+                Assert.Equal("Exported", ((dynamic)Result.CompiledAssembly.GetType("Exported.Note").GetMethod("GetNote").Invoke(null, new object[0])).Title);
+            }
+            finally
+            {
+                Provider.DeleteTable("Note");
+            }
         }
     }
 }

@@ -343,7 +343,10 @@ namespace Will.Trilobita.Builder
 			try
 			{
 				comm.ExecuteNonQuery();
-				// Removed from the DataSet only after the drop succeeds.
+				// Removed from the DataSet only after the drop succeeds, with the relations and
+				// keys to its parents, which the DataSet would not let go otherwise.
+				ds.Tables[ATableName].ParentRelations.Clear();
+				ds.Tables[ATableName].Constraints.Clear();
 				ds.Tables.Remove(ds.Tables[ATableName]);
 			}
 			finally
@@ -362,6 +365,7 @@ namespace Will.Trilobita.Builder
 			// back the whole table edit.
 			SqlTransaction tran=null;
 			tran=conn.BeginTransaction();
+			ArrayList Ran=new ArrayList();
 			try
 			{
 				foreach(DataColumn col in ATable.Columns)
@@ -455,17 +459,21 @@ namespace Will.Trilobita.Builder
 							using(SqlCommand comm=new SqlCommand(Statements,conn,tran))
 								comm.ExecuteNonQuery();
 						}
-						// The Saved* values are updated only for columns whose statements ran, so
-						// they match the database once the transaction commits. OperType is not
-						// reset here.
-						col.ExtendedProperties["SavedName"]=col.ColumnName;
-						col.ExtendedProperties["SavedType"]=col.ExtendedProperties["TypeName"];
-						col.ExtendedProperties["SavedLen"]=col.ExtendedProperties["DataLength"];
-						col.ExtendedProperties["SavedIsNull"]=col.AllowDBNull;
-						col.ExtendedProperties["SaveAuto"]=col.AutoIncrement;
+						Ran.Add(col);
 					}
 				}
 				tran.Commit();
+				// The Saved* values are updated only for columns whose statements ran, and only
+				// once the transaction commits, so they match the database. OperType is not
+				// reset here.
+				foreach(DataColumn col in Ran)
+				{
+					col.ExtendedProperties["SavedName"]=col.ColumnName;
+					col.ExtendedProperties["SavedType"]=col.ExtendedProperties["TypeName"];
+					col.ExtendedProperties["SavedLen"]=col.ExtendedProperties["DataLength"];
+					col.ExtendedProperties["SavedIsNull"]=col.AllowDBNull;
+					col.ExtendedProperties["SaveAuto"]=col.AutoIncrement;
+				}
 			}
 			catch(Exception Ex)
 			{
@@ -562,7 +570,7 @@ namespace Will.Trilobita.Builder
 				MyFieldInfo[12].AllowAuto=false;
 				MyFieldInfo[12].AllowLenChange=false;
 				MyFieldInfo[12].DefaultLen=9;
-				MyFieldInfo[12].TransType=Type.GetType("System.Int32");
+				MyFieldInfo[12].TransType=Type.GetType("System.Decimal");
 				
 				MyFieldInfo[13].DataType="nvarchar";
 				MyFieldInfo[13].AllowAuto=false;
@@ -611,7 +619,7 @@ namespace Will.Trilobita.Builder
 				
 				MyFieldInfo[21].DataType="varbinary";
 				MyFieldInfo[21].AllowAuto=false;
-				MyFieldInfo[21].AllowLenChange=false;
+				MyFieldInfo[21].AllowLenChange=true;
 				MyFieldInfo[21].DefaultLen=50;
 				MyFieldInfo[21].TransType=Type.GetType("System.Byte[]");
 				
@@ -1059,6 +1067,7 @@ namespace Will.Trilobita.Builder
 			}
 			catch
 			{
+				throw;
 			}
 			finally
 			{
@@ -1409,6 +1418,9 @@ namespace Will.Trilobita.Builder
 						PkFilter+=DC.ColumnName+" = \"+A"+DC.ColumnName+"+\" and ";
 				}
 			}
+			// Without a key the literal is closed here, and the lookup matches every row.
+			if(ATable.PrimaryKey.Length==0)
+				PkFilter+="1=1\"";
 			
 			if(AcceptParameters.Trim().Length>0)
 				AcceptParameters=AcceptParameters.Substring(0,AcceptParameters.Length-1);
