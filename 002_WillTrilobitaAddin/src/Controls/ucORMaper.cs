@@ -583,6 +583,19 @@ namespace Will.Trilobita.Addin.Controls
 			tvTables.Nodes[0].Nodes.Clear();
 		}
 
+		/// <summary>
+		/// The key ADOConfig keeps the table flags under: the open project's full name, or
+		/// "InitProject" while no project is open.
+		/// </summary>
+		private static string ProjectKey
+		{
+			get
+			{
+				EnvDTE.Project Prj=VSPlugIn.MyProject;
+				return Prj==null?"InitProject":Prj.FullName;
+			}
+		}
+
 		internal void LoadTables()
 		{
 
@@ -603,7 +616,7 @@ namespace Will.Trilobita.Addin.Controls
 						// The flag is reloaded from ADOConfig keyed by project name and table
 						// name. With no open project the key "InitProject" is used, so flags set
 						// before a project opens are stored under that name.
-						dt.DisplayExpression=ADOConfig.Instance.GetFieldProperty(VSPlugIn.MyProject==null?"InitProject":VSPlugIn.MyProject.FullName,dt.TableName);
+						dt.DisplayExpression=ADOConfig.Instance.GetFieldProperty(ProjectKey,dt.TableName);
 						imageIndex=1;
 						// Image index 8 marks an excluded table, 10 a pooled one and 1 a normal
 						// one. mObjPool_Click and mDisableTable_Click must set the same indexes,
@@ -653,7 +666,7 @@ namespace Will.Trilobita.Addin.Controls
 			if(SelTable.DisplayExpression=="1=1")
 			{
 				SelTable.DisplayExpression="";
-				ADOConfig.Instance.DeleteFieldProperty(VSPlugIn.MyProject==null?"InitProject":VSPlugIn.MyProject.FullName,SelTable.TableName);
+				ADOConfig.Instance.DeleteFieldProperty(ProjectKey,SelTable.TableName);
 				TreeNode nd=tvTables.SelectedNode;
 				tvTables.SelectedNode.SelectedImageIndex=1;
 				nd.ImageIndex=1;
@@ -662,7 +675,7 @@ namespace Will.Trilobita.Addin.Controls
 			else
 			{
 				SelTable.DisplayExpression="1=1";
-				ADOConfig.Instance.SetFieldProperty(VSPlugIn.MyProject==null?"InitProject":VSPlugIn.MyProject.FullName,SelTable.TableName,"1=1");
+				ADOConfig.Instance.SetFieldProperty(ProjectKey,SelTable.TableName,"1=1");
 				TreeNode nd=tvTables.SelectedNode;
 				tvTables.SelectedNode.SelectedImageIndex=10;
 				nd.ImageIndex=10;
@@ -808,7 +821,7 @@ namespace Will.Trilobita.Addin.Controls
 			if(SelTable.DisplayExpression=="1>2")
 			{
 				SelTable.DisplayExpression="";
-				ADOConfig.Instance.DeleteFieldProperty(VSPlugIn.MyProject==null?"InitProject":VSPlugIn.MyProject.FullName,SelTable.TableName);
+				ADOConfig.Instance.DeleteFieldProperty(ProjectKey,SelTable.TableName);
 				TreeNode nd=tvTables.SelectedNode;
 				tvTables.SelectedNode.SelectedImageIndex=1;
 				nd.ImageIndex=1;
@@ -817,7 +830,7 @@ namespace Will.Trilobita.Addin.Controls
 			else
 			{
 				SelTable.DisplayExpression="1>2";
-				ADOConfig.Instance.SetFieldProperty(VSPlugIn.MyProject==null?"InitProject":VSPlugIn.MyProject.FullName,SelTable.TableName,"1>2");
+				ADOConfig.Instance.SetFieldProperty(ProjectKey,SelTable.TableName,"1>2");
 				TreeNode nd=tvTables.SelectedNode;
 				tvTables.SelectedNode.SelectedImageIndex=8;
 				nd.ImageIndex=8;
