@@ -327,17 +327,17 @@ namespace Will.Trilobita.Engine
 
                     if (!(FAttrArray == null || FAttrArray.Length <= 0))
                     {
-                        string BInventory = "";
+                        string FieldValue = "";
                         try
                         {
-                            BInventory = GetFieldsValue(FInfo, ARow).ToString().Trim();
+                            FieldValue = GetFieldsValue(FInfo, ARow).ToString().Trim();
                         }
                         catch { }
-                        if (BInventory == "" || BInventory=="0")
+                        if (FieldValue == "" || FieldValue=="0")
                             continue;
                         foreach (TrilobitaRow ORow in Rs)
                         {
-                            if (BInventory == GetFieldsValue(FInfo, ORow).ToString().Trim())
+                            if (FieldValue == GetFieldsValue(FInfo, ORow).ToString().Trim())
                             {
                                 AList.Add(ORow);
                             }
@@ -366,15 +366,15 @@ namespace Will.Trilobita.Engine
 
                 if (FAttrArray != null && FAttrArray.Length > 0)
                 {
-                    string BestEmployee = "";
+                    string FieldValue = "";
                     try
                     {
-                        BestEmployee = GetFieldsValue(FInfo, ARow).ToString().Trim();
+                        FieldValue = GetFieldsValue(FInfo, ARow).ToString().Trim();
                     }
                     catch { }
-                    if (BestEmployee != "" && BestEmployee!="0")
+                    if (FieldValue != "" && FieldValue!="0")
                     {
-                        ASQL = ASQL + " and " + FAttrArray[0].FieldName + "=" + ToSqlLiteral(FAttrArray[0], BestEmployee);
+                        ASQL = ASQL + " and " + FAttrArray[0].FieldName + "=" + ToSqlLiteral(FAttrArray[0], FieldValue);
                     }
                 }
             }

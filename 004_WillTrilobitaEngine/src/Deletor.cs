@@ -49,7 +49,7 @@ namespace Will.Trilobita.Engine
 				FieldInfo[] fis = ARow.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance);
 				foreach (FieldInfo fi in fis)
 				{
-					System.Object[] oos = (FieldAttribute[])fi.GetCustomAttributes(Type.GetType("Will.Trilobita.Engine.FieldAttribute"), false);
+					System.Object[] oos = fi.GetCustomAttributes(Type.GetType("Will.Trilobita.Engine.FieldAttribute"), false);
 					FieldAttribute[] attes2 = oos as FieldAttribute[];
 
 					if (attes2 != null && attes2.Length > 0)
@@ -103,7 +103,7 @@ namespace Will.Trilobita.Engine
 				FieldInfo[] fis = ARow.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance);
 				foreach (FieldInfo fi in fis)
 				{
-					System.Object[] oos = (FieldAttribute[])fi.GetCustomAttributes(Type.GetType("Will.Trilobita.Engine.FieldAttribute"), false);
+					System.Object[] oos = fi.GetCustomAttributes(Type.GetType("Will.Trilobita.Engine.FieldAttribute"), false);
 					FieldAttribute[] attes2 = oos as FieldAttribute[];
 
 					if (attes2 != null && attes2.Length > 0)
@@ -146,9 +146,7 @@ namespace Will.Trilobita.Engine
 
 		public void Delete(String ASQL)
 		{
-			string sql = ASQL;
-
-			if (MyConn.ExecuteNoQuery(sql) < 0)
+			if (MyConn.ExecuteNoQuery(ASQL) < 0)
 				throw new Exception("删除失败");
 
 		}

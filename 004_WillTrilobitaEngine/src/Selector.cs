@@ -44,7 +44,7 @@ namespace Will.Trilobita.Engine
 				while (reader.Read())
 				{
 
-					T row = (T)new T();
+					T row = new T();
 					typeof(TrilobitaRow)
 						.GetField("_Status", (BindingFlags.SetField | BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.GetProperty | BindingFlags.SetProperty))
 						.SetValue(row, WillStatus.None);
@@ -96,7 +96,7 @@ namespace Will.Trilobita.Engine
 						if (fi.Name.Trim().ToUpper() != "KEYS")
 						{
 
-							System.Object[] oos = (FieldAttribute[])fi.GetCustomAttributes(Type.GetType("Will.Trilobita.Engine.FieldAttribute"), false);
+							System.Object[] oos = fi.GetCustomAttributes(Type.GetType("Will.Trilobita.Engine.FieldAttribute"), false);
 							FieldAttribute[] attes = oos as FieldAttribute[];
 
 							if (attes != null && attes.Length > 0)
@@ -201,7 +201,7 @@ namespace Will.Trilobita.Engine
 					if (fi.Name.Trim().ToUpper() != "KEYS")
 					{
 
-						Object[] oos = (FieldAttribute[])fi.GetCustomAttributes(Type.GetType("Will.Trilobita.Engine.FieldAttribute"), false);
+						Object[] oos = fi.GetCustomAttributes(Type.GetType("Will.Trilobita.Engine.FieldAttribute"), false);
 						FieldAttribute[] attes = oos as FieldAttribute[];
 
 						if (attes != null && attes.Length > 0)
@@ -239,10 +239,7 @@ namespace Will.Trilobita.Engine
         /// <returns></returns>
         public SqlDataReader GetTrilobitaRows(String ASQL)
         {
-            string sql = ASQL;
-
-            return MyConn.ExcuteReader(sql);
-
+            return MyConn.ExcuteReader(ASQL);
         }
     }
 }

@@ -293,7 +293,7 @@ namespace Will.Trilobita.Engine
         /// <returns>批量读取返回的Trilobita对象</returns>
         public static T[] GetTrilobitaRows<T>(T ARow) where T:TrilobitaRow
         {
-            TrilobitaRow[] Rows = DbOperator.GetTrilobitaRows(ARow as TrilobitaRow);
+            TrilobitaRow[] Rows = DbOperator.GetTrilobitaRows(ARow);
             if (Rows == null)
                 return null;
             T[] Objs = new T[Rows.Length];

@@ -161,9 +161,7 @@ namespace Will.Trilobita.Engine
 
 		public int Update(String ASQL)
 		{
-			string sql = ASQL;
-
-			return MyConn.ExecuteNoQuery(sql);
+			return MyConn.ExecuteNoQuery(ASQL);
 		}
 
 	}
