@@ -363,8 +363,7 @@ namespace Will.Trilobita.Builder
 		{
 			// Every column's statements run in one transaction, so a failure on any column rolls
 			// back the whole table edit.
-			SqlTransaction tran=null;
-			tran=conn.BeginTransaction();
+			SqlTransaction tran=conn.BeginTransaction();
 			ArrayList Ran=new ArrayList();
 			try
 			{
@@ -858,7 +857,7 @@ namespace Will.Trilobita.Builder
 								ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].ExtendedProperties.Add("SaveAuto",read["TYPE_NAME"].ToString().Trim().IndexOf("identity")>=0); 
 								ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].ExtendedProperties.Add("DataLength",read["LENGTH"].ToString().Trim()); 
 								ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].ExtendedProperties.Add("TypeName",DataType); 
-								ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].AllowDBNull=(read["IS_NULLABLE"].ToString().Trim().ToUpper()=="YES")?true:false;
+								ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].AllowDBNull=read["IS_NULLABLE"].ToString().Trim().ToUpper()=="YES";
 								if(read["TYPE_NAME"].ToString().Trim().IndexOf("identity")>=0)
 									ds.Tables[Tab].Columns[read["COLUMN_NAME"].ToString()].AutoIncrement=true;
 
@@ -1038,8 +1037,8 @@ namespace Will.Trilobita.Builder
 				sw.WriteLine("	/// 表ENUM的DTO对象");
 				sw.WriteLine("	/// </summary>");
 				sw.WriteLine("	/// <remarks>Example Code Team</remarks>");
-				bool RelationFilter=ATable.DisplayExpression.Trim()!="";
-				sw.WriteLine("	[TableAttribute(\""+ATable.TableName+"\","+RelationFilter.ToString().ToLower()+")]");
+				bool ObjectPool=ATable.DisplayExpression.Trim()!="";
+				sw.WriteLine("	[TableAttribute(\""+ATable.TableName+"\","+ObjectPool.ToString().ToLower()+")]");
 				sw.WriteLine("	public partial class "+ATable.TableName+" : TrilobitaRow");
 				sw.WriteLine("	{");
 				WriteConstructor(sw,ATable);
@@ -1117,8 +1116,8 @@ namespace Will.Trilobita.Builder
 			
 				// A non-empty DisplayExpression turns on the object pool in the generated class: a
 				// static constructor, a pool Hashtable, and the delete handler.
-				bool RelationFilter=ATable.DisplayExpression.Trim()!="";
-				sw.WriteLine("	[TableAttribute(\""+ATable.TableName+"\","+RelationFilter.ToString().ToLower()+")]");
+				bool ObjectPool=ATable.DisplayExpression.Trim()!="";
+				sw.WriteLine("	[TableAttribute(\""+ATable.TableName+"\","+ObjectPool.ToString().ToLower()+")]");
 				sw.WriteLine("	public partial class "+ATable.TableName+" : TrilobitaRow");
 				sw.WriteLine("	{");
 				WriteConstructor(sw,ATable);
@@ -1158,9 +1157,9 @@ namespace Will.Trilobita.Builder
 		/// <param name="ATable">输出的表</param>
 		private void WriteConstructor(StreamWriter AWriter,DataTable ATable)
 		{
-			bool RelationFilter=ATable.DisplayExpression.Trim()!="";
+			bool ObjectPool=ATable.DisplayExpression.Trim()!="";
 			AWriter.WriteLine("		#region 构造函数");
-			if(RelationFilter)
+			if(ObjectPool)
 			{
 				AWriter.WriteLine("		/// <summary>");
 				AWriter.WriteLine("		/// 静态构造函数，用于构造事件表"+ATable.TableName+"行");
@@ -1180,7 +1179,7 @@ namespace Will.Trilobita.Builder
 			AWriter.WriteLine("			this.TableName = \""+ATable.TableName+"\";");
 			AWriter.WriteLine("			AfterNewRowEvent += new Will.Trilobita.Engine.TrilobitaRow.NewedRow(AfterNewRow);");
 			AWriter.WriteLine("			AfterUpdateRowEvent += new UpdatedRow(AfterUpdateRow);");
-			if(RelationFilter)
+			if(ObjectPool)
 			{
 				AWriter.WriteLine("			AfterDeleteRowEvent += new Will.Trilobita.Engine.TrilobitaRow.DeletedRow(AfterDeleteRow);");
 			}
@@ -1325,7 +1324,7 @@ namespace Will.Trilobita.Builder
 				AWriter.WriteLine("		}");
 			}
 			AWriter.WriteLine("		#endregion\r\n");
-			bool RelationFilter=ATable.DisplayExpression.Trim()!="";
+			bool ObjectPool=ATable.DisplayExpression.Trim()!="";
 			//事件处理方法
 			AWriter.WriteLine("		#region 处理事件");
 			AWriter.WriteLine("		/// <summary>");
@@ -1345,7 +1344,7 @@ namespace Will.Trilobita.Builder
 			// this._Id. With two keys A,B it gives this._A+"|"+this._B.
 			if(PrimaryKeyFilter.Trim().Length>5)
 				PrimaryKeyFilter=PrimaryKeyFilter.Substring(0,PrimaryKeyFilter.Length-5);
-			if(RelationFilter)
+			if(ObjectPool)
 			{
 				AWriter.WriteLine("			if(!objectPool.Contains((object)("+PrimaryKeyFilter+"))) objectPool.Add((object)("+PrimaryKeyFilter+"),this);");
 			}
@@ -1361,7 +1360,7 @@ namespace Will.Trilobita.Builder
 				AWriter.WriteLine("			this.Old"+Col.ColumnName+" = this._"+Col.ColumnName+";");
 
 			AWriter.WriteLine("		}");
-			if(RelationFilter)
+			if(ObjectPool)
 			{
 				AWriter.WriteLine("		/// <summary>");
 				AWriter.WriteLine("		/// 删除对象后自动从对象池中删除");
@@ -1382,8 +1381,8 @@ namespace Will.Trilobita.Builder
 		/// <param name="ATable">输出的表</param>
 		private void WriteStaticMethod(StreamWriter AWriter,DataTable ATable)
 		{
-			bool RelationFilter=ATable.DisplayExpression.Trim()!="";
-			if(RelationFilter)	
+			bool ObjectPool=ATable.DisplayExpression.Trim()!="";
+			if(ObjectPool)	
 			{
 				AWriter.WriteLine("		#region 静态成员");
 				AWriter.WriteLine("		/// <summary>");
@@ -1440,7 +1439,7 @@ namespace Will.Trilobita.Builder
 			if(PkFilter3.Trim().Length>5)
 				PkFilter3=PkFilter3.Substring(0,PkFilter3.Length-5);
 
-			if(RelationFilter)	
+			if(ObjectPool)	
 			{
 				AWriter.WriteLine("		/// <summary>");
 				AWriter.WriteLine("		/// 刷新对象池对象池");
@@ -1479,7 +1478,7 @@ namespace Will.Trilobita.Builder
 			AWriter.WriteLine("		public static "+ATable.TableName+" Get"+ATable.TableName+"("+AcceptParameters+")");
 			AWriter.WriteLine("		{");
 	
-			if(RelationFilter)	
+			if(ObjectPool)	
 			{
 				AWriter.WriteLine("			if(objectPool.Contains((object)("+PkFilter2+"))) return ("+ATable.TableName +")objectPool[(object)("+PkFilter2+")];");
 				AWriter.WriteLine("			else");
