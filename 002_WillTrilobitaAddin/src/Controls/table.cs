@@ -48,7 +48,7 @@ namespace Will.Trilobita.Addin.Controls
 		/// <param name="ANode">Bound Tree Node</param>
 		public Table(string AName,TreeNode ANode)
 		{
-			// This call is required by the Windows.FmPub Designer.
+			// This call is required by the Windows.Forms Designer.
 			InitializeComponent();
 
 			TableName=AName;
@@ -92,7 +92,7 @@ namespace Will.Trilobita.Addin.Controls
 			base.Dispose( disposing );
 		}
 
-		#region Windows.FmPub Designer generated code
+		#region Windows.Forms Designer generated code
 		/// <summary>
 		/// Required method for Designer support - do not modify
 		/// the contents of this method with the code editor.

@@ -47,7 +47,7 @@ namespace Will.Trilobita.Addin.Forms
 		public FmFKey(System.Data.DataTable ATable)
 		{
 			//
-			// Required for Windows FmPub Designer support
+			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
 
@@ -148,7 +148,7 @@ namespace Will.Trilobita.Addin.Forms
 			base.Dispose( disposing );
 		}
 
-		#region Windows FmPub Designer generated code
+		#region Windows Form Designer generated code
 		/// <summary>
 		/// Required method for Designer support - do not modify
 		/// the contents of this method with the code editor.

@@ -24,7 +24,7 @@ namespace Will.Trilobita.Addin.Forms
 		public FmORMaper()
 		{
 			//
-			// Required for Windows FmPub Designer support
+			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
 		}
@@ -44,7 +44,7 @@ namespace Will.Trilobita.Addin.Forms
 			base.Dispose( disposing );
 		}
 
-		#region Windows FmPub Designer generated code
+		#region Windows Form Designer generated code
 		/// <summary>
 		/// Required method for Designer support - do not modify
 		/// the contents of this method with the code editor.
