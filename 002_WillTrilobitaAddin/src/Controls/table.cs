@@ -16,7 +16,7 @@ namespace Will.Trilobita.Addin.Controls
 		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.ImageList ilist;
 		private System.Windows.Forms.PictureBox pTable;
-		public Panel IsMe=null;
+		public Panel FieldPanel=null;
 		private TreeNode _BindNode=null;
 		/// <summary>
 		/// Shared by every tile. The key menu items appear only on the tile that equals this value.
@@ -296,7 +296,7 @@ namespace Will.Trilobita.Addin.Controls
 		{
 			// Without a companion panel, a double-click selects the bound tree node. Otherwise it
 			// toggles the panel and repaints the parent.
-			if(IsMe==null)
+			if(FieldPanel==null)
 			{
 				if(this.BindNode!=null)
 				{
@@ -305,10 +305,10 @@ namespace Will.Trilobita.Addin.Controls
 			}
 			else
 			{
-				if(IsMe.Visible)
-					IsMe.Visible=false;
+				if(FieldPanel.Visible)
+					FieldPanel.Visible=false;
 				else
-					IsMe.Visible=true;
+					FieldPanel.Visible=true;
 				this.Parent.Invalidate();
 			}
 		}

@@ -396,22 +396,22 @@ namespace Will.Trilobita.Addin.Controls
 			this.pnlDiagram.Controls.Add(SeTableControl );
 			SeTableControl.Left=195;
 			SeTableControl.Top=40;
-			System.Windows.Forms.Panel IsMe=new System.Windows.Forms.Panel();
-			this.pnlDiagram.Controls.Add(IsMe );
+			System.Windows.Forms.Panel FieldPanel=new System.Windows.Forms.Panel();
+			this.pnlDiagram.Controls.Add(FieldPanel );
 			// The field list sits 45 px left of the table box and directly below it. Its Panel is
 			// stored on the Table control so the focused table can reach its columns.
-			IsMe.Left=SeTableControl.Left-45;
-			IsMe.Top=SeTableControl.Bottom+1;
-			IsMe.Width=205;
-			IsMe.Height=240;
-			IsMe.Visible=true;
-			System.Windows.Forms.Panel IsMeS=new System.Windows.Forms.Panel();
-			IsMe.Controls.Add(IsMeS);
-			IsMeS.Dock=DockStyle.Fill;
-			IsMeS.AutoScroll=true;
-			SeTableControl.IsMe=IsMe;
+			FieldPanel.Left=SeTableControl.Left-45;
+			FieldPanel.Top=SeTableControl.Bottom+1;
+			FieldPanel.Width=205;
+			FieldPanel.Height=240;
+			FieldPanel.Visible=true;
+			System.Windows.Forms.Panel FieldList=new System.Windows.Forms.Panel();
+			FieldPanel.Controls.Add(FieldList);
+			FieldList.Dock=DockStyle.Fill;
+			FieldList.AutoScroll=true;
+			SeTableControl.FieldPanel=FieldPanel;
 			TableHeader hea= new TableHeader(this.SelTable) ;
-			IsMe.Controls.Add(hea);
+			FieldPanel.Controls.Add(hea);
 			hea.Dock =DockStyle.Top;
 			
 			DataColumn[] keys=SelTable.PrimaryKey;
@@ -433,7 +433,7 @@ namespace Will.Trilobita.Addin.Controls
 					}
 				}
 				if(f==null)f= new ORField(col,false);
-				IsMeS.Controls.Add(f);
+				FieldList.Controls.Add(f);
 				f.Dock=DockStyle.Top;
 				f.Visible=true;
 			}
@@ -743,15 +743,15 @@ namespace Will.Trilobita.Addin.Controls
 				// The output folder is resolved against the process current directory, and any
 				// existing folder there is deleted with everything in it before each export, so
 				// stale generated files never reach the project.
-				string Args = System.Environment.CurrentDirectory+"\\Trilobita";
-				if(System.IO.Directory.Exists(Args))
-					System.IO.Directory.Delete(Args,true);
-				System.IO.Directory.CreateDirectory(Args);
+				string OutputFolder = System.Environment.CurrentDirectory+"\\Trilobita";
+				if(System.IO.Directory.Exists(OutputFolder))
+					System.IO.Directory.Delete(OutputFolder,true);
+				System.IO.Directory.CreateDirectory(OutputFolder);
 				Will.Trilobita.Builder.DbProvider.Instance.DefaultNameSpace = strNameSpace;
-				Will.Trilobita.Builder.DbProvider.Instance.OutPutPath = Args;
+				Will.Trilobita.Builder.DbProvider.Instance.OutPutPath = OutputFolder;
 				Application.DoEvents();
 				Trilobita.Builder.DbProvider.Instance.ExportSourceFile(null);
-				DirectoryInfo dir = new DirectoryInfo(Args);
+				DirectoryInfo dir = new DirectoryInfo(OutputFolder);
 				EnvDTE.ProjectItem prjItem=null;
 				try
 				{

@@ -29,7 +29,7 @@ namespace Will.Trilobita.Addin.Forms
 		private System.Windows.Forms.GroupBox cg1;
 		private System.Windows.Forms.ComboBox cmbParent;
 		private System.Windows.Forms.ComboBox cmbSon;
-		private Button captainButton2;
+		private Button btnCancel;
 		private Button btnAdd;
 		private Button btnRemove;
 		private System.Windows.Forms.ListBox lstFK;
@@ -171,7 +171,7 @@ namespace Will.Trilobita.Addin.Forms
 			this.btnRemove = new Button();
 			this.btnAdd = new Button();
 			this.btnConfirm = new Button();
-			this.captainButton2 = new Button();
+			this.btnCancel = new Button();
 			this.cg1.SuspendLayout();
 			this.SuspendLayout();
 			// 
@@ -314,24 +314,24 @@ namespace Will.Trilobita.Addin.Forms
 			this.btnConfirm.TabIndex = 9;
 			this.btnConfirm.Text = "Confirm";
 			this.btnConfirm.UseVisualStyleBackColor=false;
-			this.btnConfirm.Click += new System.EventHandler(this.captainButton1_Click);
+			this.btnConfirm.Click += new System.EventHandler(this.btnConfirm_Click);
 			// 
-			// captainButton2
+			// btnCancel
 			// 
-			this.captainButton2.BackColor = System.Drawing.Color.Transparent;
-			this.captainButton2.Location = new System.Drawing.Point(184, 217);
-			this.captainButton2.Name = "captainButton2";
-			this.captainButton2.Size = new System.Drawing.Size(75, 20);
-			this.captainButton2.TabIndex = 10;
-			this.captainButton2.Text = "Cancel";
-			this.captainButton2.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-			this.captainButton2.UseVisualStyleBackColor=false;
+			this.btnCancel.BackColor = System.Drawing.Color.Transparent;
+			this.btnCancel.Location = new System.Drawing.Point(184, 217);
+			this.btnCancel.Name = "btnCancel";
+			this.btnCancel.Size = new System.Drawing.Size(75, 20);
+			this.btnCancel.TabIndex = 10;
+			this.btnCancel.Text = "Cancel";
+			this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+			this.btnCancel.UseVisualStyleBackColor=false;
 			// 
 			// FmFKey
 			// 
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
 			this.ClientSize = new System.Drawing.Size(360, 267);
-			this.Controls.Add(this.captainButton2);
+			this.Controls.Add(this.btnCancel);
 			this.Controls.Add(this.btnConfirm);
 			this.Controls.Add(this.cg1);
 			this.Controls.Add(this.cmbTables);
@@ -466,7 +466,7 @@ namespace Will.Trilobita.Addin.Forms
 		/// Collects the pairs in list order, so position i of the child array matches position i of
 		/// the parent array. Any error from SetFKey is shown and the dialog stays open.
 		/// </summary>
-		private void captainButton1_Click(object sender, System.EventArgs e)
+		private void btnConfirm_Click(object sender, System.EventArgs e)
 		{
 			try
 			{
