@@ -44,7 +44,7 @@ namespace Will.Trilobita.Addin.Controls
 			// The column must carry an "OperType" extended property, or ToString throws. "1>1"
 			// means added, "1=1" updated, "1<1" deleted; anything else, "" included, means no
 			// change.
-			string s= _Column.ExtendedProperties ["OperType"].ToString().Trim().Trim();
+			string s= _Column.ExtendedProperties ["OperType"].ToString().Trim();
 			switch(s)
 			{
 				case "1>1":

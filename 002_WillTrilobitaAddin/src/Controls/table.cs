@@ -282,7 +282,7 @@ namespace Will.Trilobita.Addin.Controls
 					// Copying the engine DLL and adding the reference is best effort; failures are
 					// ignored.
 					System.IO.File.Copy(System.Environment.SystemDirectory+"\\TrilobitaEngine.dll",Path+"TrilobitaEngine.dll",true);
-					VSLangProj.Reference re1=((VSLangProj.VSProject)VSPlugIn.MyProject.Object).References.Add(Path+"TrilobitaEngine.dll");
+					((VSLangProj.VSProject)VSPlugIn.MyProject.Object).References.Add(Path+"TrilobitaEngine.dll");
 				}
 				catch{}
 			}

@@ -763,7 +763,7 @@ namespace Will.Trilobita.Addin.Controls
 				// When the project has no "Trilobita" folder, Item throws and prjItem stays null,
 				// so the folder is created from the output directory's name.
 				if(prjItem==null)
-						prjItem= VSPlugIn.MyProject.ProjectItems.AddFolder(dir.Name,"{6BB5F8EF-4483-11D3-8BCF-00C04F8EC28C}");
+						prjItem= VSPlugIn.MyProject.ProjectItems.AddFolder(dir.Name,EnvDTE.Constants.vsProjectItemKindPhysicalFolder);
 				
 				FileInfo[] files= dir.GetFiles();
 				foreach(System.IO.FileInfo fi in files )
@@ -804,7 +804,7 @@ namespace Will.Trilobita.Addin.Controls
 			System.IO.File.Copy(System.Environment.SystemDirectory+"\\TrilobitaEngine.dll",localpath+"TrilobitaEngine.dll",true);
 			try
 			{
-				VSLangProj.Reference r = ((VSLangProj.VSProject)VSPlugIn.MyProject.Object).References.Add(localpath+"TrilobitaEngine.dll");
+				((VSLangProj.VSProject)VSPlugIn.MyProject.Object).References.Add(localpath+"TrilobitaEngine.dll");
 			}
 			catch
 			{

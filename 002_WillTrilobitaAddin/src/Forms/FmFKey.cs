@@ -357,13 +357,11 @@ namespace Will.Trilobita.Addin.Forms
 		{
 			cmbTables.Items.Clear();
 			System.Data.DataSet ds=Builder.DbProvider.Instance.NowDataSet;
-			DataTable dt;
 			if(cmbType.SelectedIndex==0)
 			{
 				lblTable.Text="选择主表";
-				foreach(System.Data.DataTable td in ds.Tables)
+				foreach(System.Data.DataTable dt in ds.Tables)
 				{
-					dt=(DataTable) td;
 					// Tables are matched by name, not by reference.
 					if(dt.TableName==this.MyTable.TableName)
 					{
@@ -389,9 +387,8 @@ namespace Will.Trilobita.Addin.Forms
 			else
 			{
 				lblTable.Text="选择从表";
-				foreach(System.Data.DataTable td in ds.Tables)
+				foreach(System.Data.DataTable dt in ds.Tables)
 				{
-					dt=(DataTable) td;
 					if(dt.TableName==this.MyTable.TableName)
 					{
 						//do nothing

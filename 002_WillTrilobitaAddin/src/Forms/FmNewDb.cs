@@ -233,7 +233,7 @@ namespace Will.Trilobita.Addin.Forms
             // and database checks, so an empty string passes through.
             if (rdCONN.Checked )
             {
-                connstring = txtConn.Text.Trim()+"";
+                connstring = txtConn.Text.Trim();
             }
             else
             {
